@@ -49,7 +49,26 @@ namespace BriveNor
             GetBatteryPowerValue = 0x4A,
             ReturnBatteryPowerValue = 0x4B,
             SetBLEState = 0x4C,
-            ReturnBLEState = 0x4D
+            ReturnBLEState = 0x4D,
+            SetDataTransfer = 0x4E,
+            ReturnDataTransfer = 0x4F,
+            GetLogTimeRange = 0x52,
+            ReturnLogTimeRange = 0x53,
+            SetTimeRangeForLogData = 0x54,
+            ReturnLogDataSize = 0x55,
+            GetNextLogData = 0x56,
+            ReturnLogData = 0x57,
+            SetEndLogDataRead = 0x58,
+            ResponeELDG = 0x59,
+            GetVersion = 0x5A,
+            ReturnVersion = 0x5B,
+            ReturnDeviceName = 0x5C,
+            InitialSystem = 0x5D,
+            ResponeIntial = 0x5E,
+            ResetPassword = 0x5F,
+            ResponeResetPassword = 0x60,
+            DeleteLogData = 0x61,
+            ResponeDeleteLogData = 0x62
         }
 
         public enum ProtocolVersion //协议版本号
@@ -96,7 +115,7 @@ namespace BriveNor
                 return re;
             _version = _data[0];
             count = _data[1];
-            switch ((ProtocolVersion)_version)
+            switch ((ProtocolVersion)(_version & 0xF0))
             {
                 case ProtocolVersion.Version0x:
                     _ver = ProtocolVersion.Version0x;
@@ -107,7 +126,7 @@ namespace BriveNor
                         offset = 2;
                         for (int i = 0; i < count; i++)
                         {
-                            if (offset + 1 >= _len || offset + 3 + _data[offset] > _len)
+                            if (offset + 1 >= _len || offset + 1 + _data[offset] > _len)
                                 return re;
                             buffer = unpackVer0x(_data, offset);
                             if (buffer.Code == ProtocolCode.Unknow)
@@ -145,14 +164,14 @@ namespace BriveNor
             if (_offset < 0 || _offset + 1 >= _data.Length)
                 return buffer;
             byte _len = _data[_offset];
-            if (_offset + 3 + _len > _data.Length)
+            if (_offset + 1 + _len > _data.Length)
                 return buffer;
             if (_len != 0)
             {
-                if (Enum.IsDefined(typeof(ProtocolCode), _data[_offset + 1]))
+                if (Enum.IsDefined(typeof(ProtocolCode), (int)_data[_offset + 1]))
                     buffer.Code = (ProtocolCode)_data[_offset + 1];
-                buffer.Data = new byte[_len];
-                Buffer.BlockCopy(_data, _offset + 3, buffer.Data, 0, _len);
+                buffer.Data = new byte[_len - 1];
+                Buffer.BlockCopy(_data, _offset + 2, buffer.Data, 0, _len - 1);
             }
             return buffer;
         }
@@ -168,7 +187,7 @@ namespace BriveNor
                 len = _srcdata.Length;
             else len = _len;
             re = unpack(_srcdata, len, out ver);
-            switch (ver)
+            switch (re ? ver : ProtocolVersion.Unknow)
             {
                 case ProtocolVersion.Version0x:
                     foreach (var item in RecvSUFs)
@@ -193,7 +212,7 @@ namespace BriveNor
             ResultEventArgs buffer;
             buffer.Ver = ProtocolVersion.Version0x;
             buffer.SUF = _suf;
-            resultData(buffer);
+            resultData?.Invoke(buffer);
             return re;
         }
 
@@ -201,8 +220,9 @@ namespace BriveNor
         {
             bool re = false;
             SmallUnitFrame buffer;
-            if (_code == ProtocolCode.Unknow || _data == null || _data.Length == 0)
+            if (_code == ProtocolCode.Unknow)
                 return re;
+            _data ??= Array.Empty<byte>();
             buffer.Code = _code;
             buffer.Data = new byte[_data.Length];
             Buffer.BlockCopy(_data, 0, buffer.Data, 0, buffer.Data.Length);

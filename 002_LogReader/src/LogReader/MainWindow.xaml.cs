@@ -739,6 +739,9 @@ namespace LogReader
             Models.GeneralProtocolModel generalProtocolModel = new Models.GeneralProtocolModel();
             generalProtocolModel.clearPak();
             generalProtocolModel.setEndLogDataReadAdd2Pack();
+            SendDataProcMutex.WaitOne();
+            SendDataFormatList.Add(new SendDataFormat(generalProtocolModel.getPackResult(), _model));
+            SendDataProcMutex.ReleaseMutex();
             ReadLogDataIndex = 0;
             ReadLogDataSize = 0;
             IsReadLog = false;
@@ -756,6 +759,9 @@ namespace LogReader
             Save2CSV.close();
             generalProtocolModel.clearPak();
             generalProtocolModel.setEndLogDataReadAdd2Pack();
+            SendDataProcMutex.WaitOne();
+            SendDataFormatList.Add(new SendDataFormat(generalProtocolModel.getPackResult(), _model));
+            SendDataProcMutex.ReleaseMutex();
             LogDatasBuf.Clear();
             ReadLogDataIndex = 0;
             ReadLogDataSize = 0;

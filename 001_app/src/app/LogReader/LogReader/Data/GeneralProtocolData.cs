@@ -60,6 +60,15 @@ namespace LogReader.Data
             ReturnLogData = 0x57,
             SetEndLogDataRead = 0x58,
             ResponeELDG = 0x59,
+            GetVersion = 0x5A,
+            ReturnVersion = 0x5B,
+            ReturnDeviceName = 0x5C,
+            InitialSystem = 0x5D,
+            ResponeIntial = 0x5E,
+            ResetPassword = 0x5F,
+            ResponeResetPassword = 0x60,
+            DeleteLogData = 0x61,
+            ResponeDeleteLogData = 0x62,
         }
         /// <summary>
         /// 错误码

@@ -27,6 +27,14 @@ namespace LogReader.Models
         public bool FactoryReset { get; set; }
         public bool PasswordReset { get; set; }
 
+        public DevInfoModel()
+        {
+        }
+        public DevInfoModel(string _name)
+        {
+            Name = _name;
+        }
+
         #region private area
         public event PropertyChangedEventHandler PropertyChanged;
         public virtual void OnPropertyChanged(string _PropertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(_PropertyName));

@@ -9,17 +9,17 @@ namespace LogReader.Models
         /// </summary>
         public enum ConnectModelType
         {
-            USB_Model, BLE_Model
+            None, USB, BLE_Model
         };
         public static bool IsEnablePasswordReseeingFunc;
         public static bool IsEnableRecordDeleteFunc;
         public static bool RecordTimeSettingFunc;
         public static bool ResettingFunc;
         public static DevInfoModel DeviceInfo { get; set; }
-        public static string DevName { get; set; }
+        public static string DevName { get; set; } = "-";
         public static ConnectModelType ConnectModel;
-        public static TexBLEDevice BaseBLEDevie;
-        public static TexUSBDevice BaseUSBDevice;
+        public static TexBLEDevice BaseBLEDevie = new TexBLEDevice();
+        public static TexUSBDevice BaseUSBCDCDevice = new TexUSBDevice();
         public static bool IsDeviceOn;
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using Windows.Devices.Bluetooth;
@@ -17,10 +18,8 @@ namespace LogReader.DeviceCommunication
         /// <summary>
         /// 发现新的蓝牙设备事件
         /// </summary>
-        /// <param name="_name">名称</param>
-        /// <param name="_addr">MAC地址</param>
-        /// <param name="_rssi">设备发射信号的强度</param>
-        public delegate void NewDevice(string _name, UInt64 _addr, Int16 _rssi);
+        /// <param name="_args">名称, MAC地址, 设备发射信号的强度, 厂商数据</param>
+        public delegate void NewDevice(TexBLEDeviceInfo _args);
         /// <summary>
         /// 接收到数据的事件
         /// </summary>
@@ -68,6 +67,10 @@ namespace LogReader.DeviceCommunication
                     this._RSSI = value;
                 }
             }
+            /// <summary>
+            /// 厂商数据
+            /// </summary>
+            public string ManufacturerData;
             #region private area
             private UInt64 _Address = 0;
             private Int16 _RSSI;
@@ -78,10 +81,21 @@ namespace LogReader.DeviceCommunication
         /// </summary>
         public void openBLE()
         {
+            this.Infos.Clear();
             // 枚举搜索设备
             this.BLEAdvertisementWatcher.Received += async (w, btAdv) =>
             {
-
+                if (btAdv.Advertisement.LocalName == "" || this.Infos.Exists(item => item.Address == btAdv.BluetoothAddress))
+                {
+                    return;
+                }
+                TexBLEDeviceInfo info = new TexBLEDeviceInfo();
+                info.Name = btAdv.Advertisement.LocalName;
+                info.Address = btAdv.BluetoothAddress;
+                info.RSSI = btAdv.RawSignalStrengthInDBm;
+                info.ManufacturerData = string.Join(" ", btAdv.Advertisement.ManufacturerData.Select(item => BitConverter.ToString(item.Data.ToArray())));
+                this.Infos.Add(info);
+                this.NewDeviceEvent?.Invoke(info);
             };
             this.BLEAdvertisementWatcher.Start();
         }
@@ -149,6 +163,7 @@ namespace LogReader.DeviceCommunication
             {
                 return false;
             }
+            this.Device.Device.ConnectionStatusChanged += this.device_ConnectionStatusChanged;
 
             // 连接存储服务器
             this.Device.GATTServices = this.Device.Device.GetGattServicesAsync(BluetoothCacheMode.Cached).AsTask().Result;

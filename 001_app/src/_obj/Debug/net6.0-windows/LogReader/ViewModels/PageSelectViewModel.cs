@@ -1,4 +1,5 @@
 using LogReader.Models;
+using System;
 using System.ComponentModel;
 using System.Windows.Controls;
 
@@ -6,6 +7,7 @@ namespace LogReader.ViewModels
 {
     partial class PageSelectViewModel :INotifyPropertyChanged
     {
+        private Page[] page = new Page[Enum.GetValues(typeof(PageSwitchModel.PageType)).Length];
         public Page MainPage { set => page[(int)PageSwitchModel.PageType.MianPage] = value; }
         public Page RecordTimeSettingPage { set => page[(int)PageSwitchModel.PageType.RecordTimeSettingPage] = value; }
         public Page RecordDeletePage { set => page[(int)PageSwitchModel.PageType.RecordDeletePage] = value; }
@@ -26,7 +28,7 @@ namespace LogReader.ViewModels
             
             CurrencePage = page[(int)_index];
             OnPropertyChanged("CurrencePage");
-            SwitchPageEvent(_index);
+            SwitchPageEvent?.Invoke(_index);
             return true;
         }
         #region INotifyPropertyChanged
