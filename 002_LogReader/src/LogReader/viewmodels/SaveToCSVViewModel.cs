@@ -353,6 +353,7 @@ namespace LogReader.ViewModels
                     ConnectedModel = "BLE";
                     break;
 
+                case ConnectModelType.None:
                 case ConnectModelType.USB:
                     ConnectedModel = "USB";
                     break;

@@ -27,9 +27,6 @@ namespace LogReader.Models
         public bool FactoryReset { get; set; }
         public bool PasswordReset { get; set; }
 
-        public DevInfoModel()
-        {
-        }
         public DevInfoModel(string _name)
         {
             Name = _name;

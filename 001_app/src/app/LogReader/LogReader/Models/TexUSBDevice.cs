@@ -66,11 +66,11 @@ namespace LogReader.Models
                 string[] added = ports.Except(Ports).ToArray();
                 string[] removed = Ports.Except(ports).ToArray();
                 Ports = ports;
-                if (IsOpen && added.Length > 0)
+                if (IsReporting && added.Length > 0)
                 {
                     NewDeviceEvent?.Invoke(added, added);
                 }
-                if (IsOpen && removed.Length > 0)
+                if (IsReporting && removed.Length > 0)
                 {
                     RemoveDeviceEvent?.Invoke(removed, removed);
                 }
@@ -119,7 +119,7 @@ namespace LogReader.Models
         /// </summary>
         public bool open()
         {
-            IsOpen = true;
+            IsReporting = true;
             Ports = SerialPort.GetPortNames();
             NewDeviceEvent?.Invoke(Ports, Ports);
             return true;
@@ -129,7 +129,7 @@ namespace LogReader.Models
         /// </summary>
         public void close()
         {
-            IsOpen = false;
+            IsReporting = false;
         }
         public bool sendData(byte[] _data)
         {
@@ -153,13 +153,12 @@ namespace LogReader.Models
         /// <returns>没有时为null</returns>
         public byte[] readData()
         {
-            if (Port == null || !Port.IsOpen)
+            if (Port == null)
             {
                 return null;
             }
             byte[] data = new byte[Port.BytesToRead];
-            Port.Read(data, 0, data.Length);
-            RecvBuf.AddRange(data);
+            RecvBuf.AddRange(data.Take(Port.Read(data, 0, data.Length)));
             List<byte[]> frames = new List<byte[]>();
             int len;
             while ((len = frameLength()) > 0)
@@ -187,7 +186,7 @@ namespace LogReader.Models
 
         #region private area
         private SerialPort Port;
-        private bool IsOpen;
+        private bool IsReporting;
         private string[] Ports = new string[0];
         private List<byte> RecvBuf = new List<byte>();
         private List<byte[]> RecvFrames = new List<byte[]>();
