@@ -89,6 +89,18 @@ namespace LogReader.Tests
         }
 
         [Fact]
+        public void DeviceChangeWithTheConnectedPortGoneDisconnects()
+        {
+            int flag = 0;
+            Device.DisconnectedEvent += (_flag) => flag = _flag;
+            Assert.True(Device.connect(PortName));
+            bool handled = false;
+            Device.usbDeviceEvent(IntPtr.Zero, WindowsHookMessageModel.WM_DEVICECHANGE, IntPtr.Zero, IntPtr.Zero, ref handled);
+            Assert.Equal(1, flag);
+            Assert.False(Device.sendData(new byte[] { 0x03, 0x00 }));
+        }
+
+        [Fact]
         public void ConnectToAMissingPortFails()
         {
             Assert.False(Device.connect(PortName + "-missing"));
