@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using LogReader.Models;
 using LogReader.ViewModels;
@@ -91,6 +93,21 @@ namespace LogReader.Tests
             Assert.Equal(2, csv.add(first.Data));
             Assert.Equal(1, csv.add(second.Data));
             Assert.Equal(0, csv.add(first.Data));
+
+            // the same range from the box's day log files: nothing of the day after the end day
+            DateTime day = Start.Date, end = Start.AddDays(1).AddHours(9);
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(folder + "Log\\");
+            foreach (int i in new[] { 0, 1, 2 })
+            {
+                byte[] dayLog = new[] { 9, 19 }.SelectMany(hour => record(day.AddDays(i).AddHours(hour), 48, 0, 0)).ToArray();
+                File.WriteAllBytes(folder + "Log\\" + day.AddDays(i).ToString("yyyyMMdd") + ".log", dayLog);
+            }
+            typeof(SaveToCSVViewModel).GetMethod("readLogToSave", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(new SaveToCSVViewModel(Start, end), new object[] { folder + "out.csv", folder, Start, end });
+            string[] rows = File.ReadAllLines(folder + "out.csv").SkipWhile(line => !line.StartsWith("No.")).Skip(1).Select(line => line.Split(',')[1]).ToArray();
+            Assert.Equal(new[] { day.AddHours(9), day.AddHours(19), day.AddDays(1).AddHours(9) }.Select(time => time.ToString("G")), rows);
+            Directory.Delete(folder, true);
         }
 
         [Fact]
@@ -119,6 +136,7 @@ namespace LogReader.Tests
             Assert.False(reply.responeResetPasswordFDA(failed));
             Assert.True(reply.responeDeleteLogDataFDA(ok));
             Assert.False(reply.responeELDG(failed));
+            Assert.False(reply.responeResetPasswordFDA(new[] { (byte)LogReader.Data.GeneralProtocolData.Error.VersionInconsistency }));
         }
 
         [Theory]

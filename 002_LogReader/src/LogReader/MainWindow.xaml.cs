@@ -415,19 +415,19 @@ namespace LogReader
                         else if (ReadLogTimeoutCount < (Constants.ReadLogTimeoutMaximum + 200))
                         {
                             ReadLogTimeoutCount = Constants.ReadLogTimeoutMaximum + 200;
-                            RecvDataProcMutex.WaitOne();
                             base.Dispatcher.Invoke(() => {
+                                RecvDataProcMutex.WaitOne();
                                 foreach (RecvDataFormat tempRecvDataFormat in RecvDataFormatList)
                                 {
                                     recvDataProcess(tempRecvDataFormat.Datas, tempRecvDataFormat.Model);
                                 }
+                                RecvDataFormatList.Clear();
+                                RecvDataProcMutex.ReleaseMutex();
                             });
-                            RecvDataFormatList.Clear();
-                            RecvDataProcMutex.ReleaseMutex();
                         }
                         else
                         {
-                            dataLoadFailed();
+                            base.Dispatcher.Invoke(() => dataLoadFailed(Models.GlobalSettingDataModel.ConnectModel));
                         }
                     }
                 }
@@ -588,13 +588,14 @@ namespace LogReader
                             Models.GeneralProtocolModel.LogData logData = generalProtocolModel.returnLogDataFDA(tempData.Data);
                             if (logData.Index == ReadLogDataIndex)
                             {
+                                LogDatasBuf.RemoveAll(item => item.PackIndex == logData.PackIndex);
                                 LogDatasBuf.Add(logData);
                                 if ((logData.PackNum == LogDatasBuf.Count) && (logData.Num != 0))
                                 {
                                     // !!Must be ordered by index.
                                     LogDatasBuf.Sort(delegate (Models.GeneralProtocolModel.LogData left, Models.GeneralProtocolModel.LogData right)
                                     {
-                                        return left.PackIndex > right.PackIndex ? 1 : -1;
+                                        return left.PackIndex.CompareTo(right.PackIndex);
                                     });
                                     uint totoalData = 0;
                                     uint totalLength = 0;
@@ -720,9 +721,10 @@ namespace LogReader
                 BaseMainPage?.setProcessBarVisibility(false);
             }
             BaseMainPage?.setStartButtonEnabled(true);
-            CheckGetLogTask?.Wait();
-            CheckGetLogOk = false;
+            Task lastCheckGetLogTask = CheckGetLogTask;
             CheckGetLogTask = new Task(() => {
+                lastCheckGetLogTask?.Wait();
+                CheckGetLogOk = false;
                 Thread.Sleep(5000);
                 if (!CheckGetLogOk)
                 {
@@ -824,7 +826,9 @@ namespace LogReader
             }
             SendDataProcMutex.WaitOne();
             SendDataFormatList.Clear();
+            RecvDataProcMutex.WaitOne();
             RecvDataFormatList.Clear();
+            RecvDataProcMutex.ReleaseMutex();
             SendDataFormatList.Add(new SendDataFormat(getInfo, GlobalSettingDataModel.ConnectModel));
             SendDataProcMutex.ReleaseMutex();
         }
@@ -872,8 +876,10 @@ namespace LogReader
                 Thread.Sleep(5000);
                 if (!CheckGetLogOk)
                 {
-                    BaseMainPage?.setStartButtonEnabled(true);
-                    BaseMainPage?.setStateContent("温度ログデータの取得に失敗しました。");
+                    base.Dispatcher.Invoke(() => {
+                        BaseMainPage?.setStartButtonEnabled(true);
+                        BaseMainPage?.setStateContent("温度ログデータの取得に失敗しました。");
+                    });
                 }
             });
             CheckGetLogTask.Start();

@@ -226,7 +226,7 @@ public partial class ConnectModePage : Page
         {
             if (ReconnDevInfo.Name == _args.Name && ReconnDevInfo.Address == _args.Address)
             {
-                BLEConnection(ReconnDevInfo);
+                Dispatcher.Invoke(() => BLEConnection(ReconnDevInfo));
                 Reconnection = false;
             }
         }

@@ -175,7 +175,7 @@ namespace LogReader.Views
                         _times[1] = new DateTime(Convert.ToInt32(this.EndTime_Year.Text), Convert.ToInt32(this.EndTime_Month.Text),
                             Convert.ToInt32(this.EndTime_Day.Text), Convert.ToInt32(this.EndTime_Hour.Text),
                             0, 0);
-                        if (_times[0] > this.BaseTimes[1] || _times[1] < this.BaseTimes[0] || _times[0] > _times[1] ||
+                        if (_times[0] > this.BaseTimes[1] || _times[1] < this.BaseTimes[0] || _times[0] >= _times[1] ||
                             GlobalSettingDataModel.IsDeviceOn == false)
                         {
                             MessageBox.Show("時刻を正しく設定できていません。", "時刻設定");

@@ -66,7 +66,7 @@ namespace LogReader.ViewModels
                     if (fileInfo.Exists)
                     {
                         // ファイル名指定で読み出す
-                        StreamReader sr = new StreamReader(path);
+                        using StreamReader sr = new StreamReader(path);
                         if (sr != null)
                         {
                             string? str;
@@ -105,11 +105,11 @@ namespace LogReader.ViewModels
         public bool updateDeviceInfo()
         {
             bool ret = false;
-            if (DevicePathInside != "" && this.DeviceFileName != "")
+            if (!string.IsNullOrEmpty(DevicePathInside) && this.DeviceFileName != "" && File.Exists(DevicePathInside + DeviceFileName))
             {
                 string path = DevicePathInside + DeviceFileName;
                 string jsonstr = JsonConvert.SerializeObject(GlobalSettingDataModel.DeviceInfo);
-                StreamWriter sw = new StreamWriter(path);
+                using StreamWriter sw = new StreamWriter(path);
                 if (sw != null)
                 {
                     sw.Write(jsonstr);

@@ -113,7 +113,7 @@ namespace LogReader.ViewModels
                         StartTimeInside = fileinfo.CreationTime;
                         fileinfo = null;
                         fileinfo = new FileInfo(LastLogFileNameInside);
-                        if (fileinfo.Exists)
+                        if (fileinfo.Exists && fileinfo.Length >= Models.LogDataModel.DataOccupancySize)
                         {
                             BinaryReader br;
                             FileStream fs = new FileStream(LastLogFileNameInside, FileMode.Open, FileAccess.Read);

@@ -195,7 +195,7 @@ namespace LogReader.ViewModels
                                     tmax = tnew - 1;
                                 }
                             }
-                            ret = tnew * size_int;
+                            ret = tmin * size_int;
                             reader.Close();
                             file.Close();
                         }
@@ -231,7 +231,7 @@ namespace LogReader.ViewModels
                 }
                 else
                 {
-                    endtmp = _end.AddDays(1);
+                    endtmp = _end.Date.AddDays(1);
                 }
                 while (starttmp < endtmp)
                 {
@@ -301,6 +301,7 @@ namespace LogReader.ViewModels
                     starttmp = starttmp.AddDays(1);
                 }
                 csv.Close();
+                ret = true;
             }
             return ret;
         }

@@ -76,7 +76,7 @@ namespace LogReader.Data
         public enum Error
         {
             Ok = 0x01,
-            VersionInconsistency = 0x01,
+            VersionInconsistency = 0x02,
         }
     }
 }

@@ -147,10 +147,9 @@ namespace LogReader.DeviceCommunication
 
             if (this.Device.Device != null)
             {
-                if (this.Device.Device.BluetoothAddress == _addr)
+                if (this.Device.Device.BluetoothAddress != _addr)
                 {
-                    this.Device.Device.Dispose();
-                    this.Device.Device = null;
+                    this.disconnect();
                 }
             }
 
@@ -163,6 +162,7 @@ namespace LogReader.DeviceCommunication
             {
                 return false;
             }
+            this.Device.Device.ConnectionStatusChanged -= this.device_ConnectionStatusChanged;
             this.Device.Device.ConnectionStatusChanged += this.device_ConnectionStatusChanged;
 
             // 连接存储服务器
@@ -200,6 +200,8 @@ namespace LogReader.DeviceCommunication
         {
             if (this.Device.Device != null)
             {
+                this.Device.Device.ConnectionStatusChanged -= this.device_ConnectionStatusChanged;
+                this.Device.GATTServices?.Services.ToList().ForEach(service => service.Dispose());
                 this.Device.Device.Dispose();
                 this.Device.Device = null;
             }
