@@ -201,7 +201,7 @@ namespace LogReader.DeviceCommunication
             if (this.Device.Device != null)
             {
                 this.Device.Device.ConnectionStatusChanged -= this.device_ConnectionStatusChanged;
-                this.Device.GATTServices?.Services.ToList().ForEach(service => service.Dispose());
+                this.Device.GATTServices?.Services?.ToList().ForEach(service => service.Dispose());
                 this.Device.Device.Dispose();
                 this.Device.Device = null;
             }
