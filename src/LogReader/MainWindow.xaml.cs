@@ -296,7 +296,7 @@ namespace LogReader
         /// for send data to device
         /// </summary>
         /// <param name="_index"></param>
-        private void getNetLogData(uint _index, GlobalSettingDataModel.ConnectModelType _model)
+        private void getNextLogData(uint _index, GlobalSettingDataModel.ConnectModelType _model)
         {
             byte needRespone = 0b00000001;
             switch (_model)
@@ -403,7 +403,7 @@ namespace LogReader
                         if (DateTime.Now.Subtract(ResendDateTime).TotalMilliseconds > reSendTimeSpan)
                         {
                             SendDataProcMutex.WaitOne();
-                            getNetLogData(ReadLogDataIndex, Models.GlobalSettingDataModel.ConnectModel);
+                            getNextLogData(ReadLogDataIndex, Models.GlobalSettingDataModel.ConnectModel);
                             SendDataProcMutex.ReleaseMutex();
                             ResendDateTime = DateTime.Now;
                         }
@@ -617,7 +617,7 @@ namespace LogReader
                                     if (ReadLogDataIndex < ReadLogDataSize)
                                     {
                                         ResendDateTime = DateTime.Now;
-                                        getNetLogData(ReadLogDataIndex, _model);
+                                        getNextLogData(ReadLogDataIndex, _model);
                                     }
                                     else
                                     {
@@ -627,7 +627,7 @@ namespace LogReader
                             }
                             else if (logData.PackIndex == 0 && logData.PackNum == 1 && logData.Num == 0)
                             {
-                                getNetLogData(ReadLogDataIndex, _model);
+                                getNextLogData(ReadLogDataIndex, _model);
                             }
                         }
                         break;
@@ -705,10 +705,10 @@ namespace LogReader
                 switch (_model)
                 {
                     case Models.GlobalSettingDataModel.ConnectModelType.None:
-                        getNetLogData(0, _model);
+                        getNextLogData(0, _model);
                         break;
                     case Models.GlobalSettingDataModel.ConnectModelType.BLE_Model:
-                        getNetLogData(0, _model);
+                        getNextLogData(0, _model);
                         break;
                     default:
                         break;

@@ -28,10 +28,10 @@ namespace LogReader.Views
             this.ResettingButton.Click += ResettingButton_Click;
             this.RecordDeleteButton.Click += RecordDeleteButton_Click;
             this.PasswordResettingButton.Click += PasswordResettingButton_Click;
-            this.ConnectModeButton.Click += BleConnectButton_Click;
+            this.ConnectModeButton.Click += ConnectModeButton_Click;
             setProcessBarVisibility(false);
         }
-        private void BleConnectButton_Click(object sender, RoutedEventArgs e)
+        private void ConnectModeButton_Click(object sender, RoutedEventArgs e)
         {
             if (gotoPageEvnet != null)
             {
