@@ -158,7 +158,6 @@ namespace BriveNor
         private SmallUnitFrame unpackVer0x(byte[] _data, int _offset)
         {
             SmallUnitFrame buffer;
-            int count = 0;
             buffer = new SmallUnitFrame();
             buffer.Code = ProtocolCode.Unknow;
             if (_offset < 0 || _offset + 1 >= _data.Length)
@@ -235,7 +234,6 @@ namespace BriveNor
         {
             byte[] re = null;
             int len = 0;
-            byte count = 0x00;
             switch (_ver)
             {
                 case ProtocolVersion.Version0x:
@@ -244,7 +242,6 @@ namespace BriveNor
                     foreach (var item in SendSUFs)
                     {
                         len = len + 2 + item.Data.Length;
-                        count++;
                     }
                     re = new byte[len];
                     re[0] = (byte)((byte)ProtocolVersion.Version0x | SubVer);

@@ -111,7 +111,6 @@ namespace LogReader.ViewModels
                     if (fileinfo.Exists)
                     {
                         StartTimeInside = fileinfo.CreationTime;
-                        fileinfo = null;
                         fileinfo = new FileInfo(LastLogFileNameInside);
                         if (fileinfo.Exists && fileinfo.Length >= Models.LogDataModel.DataOccupancySize)
                         {

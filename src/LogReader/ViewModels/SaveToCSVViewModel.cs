@@ -185,7 +185,7 @@ namespace LogReader.ViewModels
                                 tnew = (tmin + tmax) / 2;
                                 reader.BaseStream.Seek(tnew * size_int, SeekOrigin.Begin);
                                 reader.Read(buf, 0, size_int);
-                                targettemp = (uint)((uint)buf[0] + ((((uint)buf[1] << 8) & 0xff00) | (((uint)buf[2] << 16) & 0xff0000) | (((uint)buf[3] << 24) & 0xff000000)));
+                                targettemp = (uint)buf[0] + ((((uint)buf[1] << 8) & 0xff00) | (((uint)buf[2] << 16) & 0xff0000) | (((uint)buf[3] << 24) & 0xff000000));
                                 if (targettime >= targettemp)
                                 {
                                     tmin = tnew + 1;
@@ -294,9 +294,6 @@ namespace LogReader.ViewModels
                         }
                         reader.Close();
                         file.Close();
-                        reader = null;
-                        file = null;
-                        buf = null;
                     }
                     starttmp = starttmp.AddDays(1);
                 }
